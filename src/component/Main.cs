@@ -9,8 +9,6 @@ using TrackIt.Core.DataAccess;
 using TrackIt.Framework.Component;
 using TrackIt.Framework.ErrorHandling;
 using TrackIt.Utility.Common;
-using TrackIt.Utility.Common.CultureSpecific;
-using TrackIt.Utility.Common.IO;
 using TrackIt.Utility.Common.Logging;
 
 #endregion

@@ -3,8 +3,6 @@ using System.IO;
 using System.Runtime.Serialization;
 
 using TrackIt.Core.BOM.Metadata;
-using TrackIt.Utility.Common.CultureSpecific;
-using TrackIt.Utility.Common.IO;
 
 namespace TrackIt.Core.Metadata.MetadataImpl
 {

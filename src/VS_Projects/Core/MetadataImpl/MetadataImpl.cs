@@ -8,7 +8,6 @@ using TrackIt.Core.Configuration;
 using TrackIt.Core.DataAccess;
 using TrackIt.Core.Credential;
 using TrackIt.Utility.Encryption;
-using TrackIt.Utility.Common.Settings;
 using TrackIt.Utility.Common;
 using TrackIt.Framework.Component;
 using TrackIt.Framework.ErrorHandling;
