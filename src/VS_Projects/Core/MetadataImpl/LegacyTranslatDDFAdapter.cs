@@ -203,8 +203,8 @@ namespace TrackIt.Core.Metadata.MetadataImpl
                   }
                   else
                   {
-                    ddfEntry.MaxVal = EmptyIfNull(reader[COLUMN_RANGE_MIN]);
-                    ddfEntry.MinVal = EmptyIfNull(reader[COLUMN_RANGE_MAX]);
+                    ddfEntry.MinVal = EmptyIfNull(reader[COLUMN_RANGE_MIN]);
+                    ddfEntry.MaxVal = EmptyIfNull(reader[COLUMN_RANGE_MAX]);
                   }
 
                   ddfEntry.Required = (Convert.ToInt32(reader[COLUMN_REQUIRED]) == REQUIRED_TRUE);
