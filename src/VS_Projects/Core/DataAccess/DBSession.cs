@@ -49,7 +49,7 @@ namespace TrackIt.Core.DataAccess
     /// <summary>
     /// Remembers how to write back an object read through this session.
     /// </summary>
-    public void Track(Action save)
+    internal void Track(Action save)
     {
       this._changes.Add(save);
     }
@@ -80,7 +80,7 @@ namespace TrackIt.Core.DataAccess
     /// A command on the session's connection, in its transaction when one is open;
     /// the values fill the parameters $1, $2, ...
     /// </summary>
-    public IDbCommand CreateCommand(string sql, params object[] values)
+    internal IDbCommand CreateCommand(string sql, params object[] values)
     {
       IDbCommand command = this._connection.CreateCommand();
       command.CommandText = sql;
