@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 
-using TrackIt.Core.BOM.Metadata;
 using TrackIt.Core.DataAccess;
 using TrackIt.Core.Metadata.MetadataImpl;
 
