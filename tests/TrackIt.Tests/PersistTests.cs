@@ -71,6 +71,7 @@ namespace TrackIt.Tests
       Assert.Equal(MetadataErrorCode.NotAdminTryingToPersist, refusal.Code);
       Assert.Equal(before, service.GetMetadataVersion());
       Assert.Equal("DueDate.Tooltip", Retrieve(service, session, 3).TooltipKey);
+      Assert.Equal("DueDate.Tooltip", service.GetMetadata(3).TooltipKey);
     }
   }
 }

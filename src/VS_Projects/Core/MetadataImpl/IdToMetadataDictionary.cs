@@ -11,6 +11,7 @@ namespace TrackIt.Core.Metadata.MetadataImpl
     {
         public IdToMetadataDictionary() : base() { }
         public IdToMetadataDictionary(int capacity) : base(capacity) { }
+        public IdToMetadataDictionary(IDictionary<int, TrackIt.Core.BOM.Metadata.Metadata> dictionary) : base(dictionary) { }
         public IdToMetadataDictionary(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
 }

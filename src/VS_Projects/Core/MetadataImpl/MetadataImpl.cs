@@ -137,7 +137,13 @@ namespace TrackIt.Core.Metadata.MetadataImpl
 
     public override void Persist(DBSession dbSession, TrackIt.Core.BOM.Metadata.Metadata metadata)
     {
-      _metadataCache[metadata.Id] = metadata;
+      // Only an administrator's change reaches the cache, as a new copy so that readers never see it half-written.
+      if (IsClientAdmin(dbSession.Credentials))
+      {
+        IdToMetadataDictionary metadataCache = new IdToMetadataDictionary(_metadataCache);
+        metadataCache[metadata.Id] = metadata;
+        _metadataCache = metadataCache;
+      }
 
       this.PersistCore(dbSession);
 
