@@ -24,8 +24,6 @@ namespace TrackIt.Core.Metadata.MetadataImpl
 				{
 					if ( _interceptorClassInitialized == false )
 					{
-						_interceptorClassInitialized = true;
-
 						try
 						{
 							string interceptorClassName = null;
@@ -48,6 +46,8 @@ namespace TrackIt.Core.Metadata.MetadataImpl
 						{
 							throw new MetadataException(ex, ErrorCode.ComponentInitializationError, "Service Interceptor");
 						}
+
+						_interceptorClassInitialized = true;
 					}
 				}
 			}
