@@ -25,7 +25,7 @@ namespace TrackIt.Core.Metadata.MetadataImpl
                 {
                     string line = sr.ReadLine();
 
-                    do
+                    while ( line != null )
                     {
                         //  We are parsing the data record by record.
                         string[] dataParts = line.Split(DataSeperatorChar, MetadataRecordPartsCount);
@@ -86,7 +86,7 @@ namespace TrackIt.Core.Metadata.MetadataImpl
 
                         line = sr.ReadLine();
 
-                    } while ( line != null );
+                    }
 
                     //  Discard scrap, if any.
                     sr.DiscardBufferedData();

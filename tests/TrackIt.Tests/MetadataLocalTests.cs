@@ -103,6 +103,13 @@ namespace TrackIt.Tests
       Execute("update UIMetadata set HelpKey = 'DueDate.Help' where UIMetadataId = 3");
       service.OnReinit(Client);
       Assert.Equal("DueDate.Help", service.GetMetadata(3).HelpKey);
+
+      // An empty file, as an empty cache is saved: an empty cache; another version brings the fields back.
+      File.WriteAllText(cacheFile, "");
+      service.OnReinit(Client);
+      Assert.False(service.IsValidMetadataId(3));
+      Execute("update UIMetadataVersion set VersionCount = VersionCount + 1");
+      service.OnReinit(Client);
     }
 
     [Fact]
