@@ -459,7 +459,7 @@ namespace TrackIt.Core.Metadata.MetadataImpl
                 }
             }
 
-            impl.CreationStrategyType = strategyType;
+            impl.CreationStrategyType = ConfigurationManager.DeploymentSpec.InstanceCreationStrategy;
             return impl;
         }
 
