@@ -78,6 +78,20 @@ namespace TrackIt.Tests
 
       Metadata priority = Retrieve(service, session, 1);
       Assert.Contains(priority.Validations, v => v.ValidationType == "Required" && v.Value == "true");
+
+      // A connect that failed while the database was unreachable can be tried again.
+      string config = OutputFile("TrackIt.config");
+      string settings = File.ReadAllText(config);
+      File.WriteAllText(config, settings.Replace("Host=localhost", "Host=localhost;Port=1"));
+      try
+      {
+        Assert.ThrowsAny<Exception>(() => session.Connect());
+      }
+      finally
+      {
+        File.WriteAllText(config, settings);
+      }
+      Assert.Equal("Archive.Label", Retrieve(service, session, 4).LabelKey);
     }
 
     [Fact]

@@ -33,7 +33,7 @@ namespace TrackIt.Core.DataAccess
     /// </summary>
     public DBSession Connect()
     {
-      if (this._connection == null)
+      if (this._connection == null || this._connection.State != ConnectionState.Open)
       {
         using (DataAccess dataAccess = DataAccessFactory.GetInstance())
         {
