@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 
 using TrackIt.Core.DataAccess;
 using TrackIt.Core.Metadata.MetadataImpl;
@@ -65,6 +66,18 @@ namespace TrackIt.Tests
 
       Assert.Contains("STATUS\tState\tÉtat\tSituação\tZustand\tSituación\tCustom", Lines("translat.txt"));
       Assert.DoesNotContain(Lines("trackit.ddf"), line => line.StartsWith("STATUS"));
+    }
+
+    [Fact]
+    public void ALanguageOutsideTheSixIsRefusedAndLeavesTheLineWhole()
+    {
+      LegacyTranslatTXTAdapter translat = new LegacyTranslatTXTAdapter(new MemoryStream(Encoding.UTF8.GetBytes("PRIORITY\tPriority\n")));
+
+      Assert.Throws<ArgumentOutOfRangeException>(() => translat.setTranslation("PRIORITY", "xx-XX", "Custom"));
+
+      MemoryStream saved = new MemoryStream();
+      translat.SaveStream(saved);
+      Assert.Equal("PRIORITY\tPriority\n", Encoding.UTF8.GetString(saved.ToArray()));
     }
 
     private static void PersistChanged(int metadataId, Action<Metadata> change)

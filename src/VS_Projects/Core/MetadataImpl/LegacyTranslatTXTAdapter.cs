@@ -37,6 +37,11 @@ namespace TrackIt.Core.Metadata.MetadataImpl
     /// </summary>
     public void setTranslation(string column, int language, string value)
     {
+      if (language < 1 || language > LanguageCount)
+      {
+        throw new ArgumentOutOfRangeException("language", language, "Languages are numbered 1 to " + LanguageCount + ".");
+      }
+
       int index = this._lines.FindIndex(fields => fields[0] == column);
       if (index < 0)
       {
