@@ -123,15 +123,13 @@ namespace TrackIt.Core.Metadata.MetadataImpl
       {
         ConfigurationSection configSection = new ConfigurationSection(string.Empty, "/", null);
         ConfigurationData configData = new ConfigurationData(configSection);
-        MemoryStream stream = new MemoryStream();
+        MemoryStream translatStream = new MemoryStream();
 
-        _translatTXT.SaveStream(stream);
-        stream.Position = 0;
-        byte[] buffer = new byte[stream.Length];
-        configData.Content = new byte[stream.Length];
+        _translatTXT.SaveStream(translatStream);
+        translatStream.Position = 0;
+        configData.Content = new byte[translatStream.Length];
 
-        stream.Read(buffer, 0, buffer.Length);
-        Array.Copy(buffer, configData.Content, stream.Length);
+        translatStream.Read(configData.Content, 0, configData.Content.Length);
 
         // Persist the translat.txt updates.
         configSection.ConfigurationData = configData;
@@ -140,16 +138,14 @@ namespace TrackIt.Core.Metadata.MetadataImpl
         // Now update the configuration section for the .ddf.
         configSection = new ConfigurationSection(string.Empty, "/", null);
         configData = new ConfigurationData(configSection);
-        MemoryStream stream2 = new MemoryStream();
+        MemoryStream trackItDDFStream = new MemoryStream();
 
-        _trackitDDF.SaveStream(stream2);
+        _trackitDDF.SaveStream(trackItDDFStream);
 
-        stream2.Position = 0;
-        byte[] buff = new byte[stream2.Length];
-        configData.Content = new byte[stream2.Length];
+        trackItDDFStream.Position = 0;
+        configData.Content = new byte[trackItDDFStream.Length];
         
-        stream2.Read(buff, 0, buff.Length);
-        Array.Copy(buff, configData.Content, stream2.Length);
+        trackItDDFStream.Read(configData.Content, 0, configData.Content.Length);
 
         configSection.ConfigurationData = configData;
         configSvc.SetSection(_ddfLocator, configSection);
@@ -194,7 +190,7 @@ namespace TrackIt.Core.Metadata.MetadataImpl
                   ddfEntry.Defaultvalue = EmptyIfNull(reader[COLUMN_DEFAULT_VALUE]);
 
                   // Check type first.
-                  string sType = (string)ddfEntry.DDFtype;
+                  string sType = ddfEntry.DDFtype;
 
                   if (sType == DDF_TYPE_STRING)
                   {
