@@ -26,8 +26,7 @@ namespace TrackIt.Core.Metadata.MetadataImpl
 					{
 						try
 						{
-							string interceptorClassName = null;
-							interceptorClassName = Metadata.ConfigurationManager.DeploymentSpec.InterceptorClass;
+							string interceptorClassName = Metadata.ConfigurationManager.DeploymentSpec.InterceptorClass;
 
 							if ( ValueUtility.IsNotEmptyOrNullString(interceptorClassName) )
 							{
