@@ -16,7 +16,7 @@ using static TrackIt.Tests.TestSupport;
 namespace TrackIt.Tests
 {
   /// <summary>
-  /// The read jobs and the lifecycle of the service, on the sample fields of schema.sql.
+  /// The read calls and the lifecycle of the service, on the sample fields of schema.sql.
   /// </summary>
   public class MetadataLocalTests
   {
